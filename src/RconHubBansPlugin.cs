@@ -96,7 +96,7 @@ public class RconHubBansPlugin : BasePlugin
             {
                 // Clears only on the transition into missing (or when forced), so a deleted file
                 // drops all bans once rather than on every sweep.
-                if (_fileState != "missing" || force) { _bans.Clear(); _fileState = "missing"; }
+                if (_fileState != "missing" || force) { _bans.Clear(); _fileState = "missing"; _fileTime = DateTime.MinValue; }
                 return;
             }
             var time = File.GetLastWriteTimeUtc(_file);
